@@ -350,13 +350,13 @@ namespace SmartMixDirector
         /// Inverse of the setters. For example, 35 gives 3.5 s and 30 gives 0.30. Round trips keep
         /// only 0.1 s and 0.01 steps.
         /// </summary>
-        public (TimeSpan, double, double, double) GetThresholds() =>
+        public (TimeSpan windowSize, double totalActivityPercent, double individualContributionPercent, double multiSpeakerPercent) GetThresholds() =>
             (TimeSpan.FromSeconds(WindowSizeSlider.Value / 10.0), TotalActivitySlider.Value / 100.0, IndividualContributionSlider.Value / 100.0, MultiSpeakerSlider.Value / 100.0);
 
         /// <summary>
         /// Raw slider units, unscaled: dB, percent, and dB.
         /// </summary>
-        public (int Variance, int Overlap, int ReactionSens) GetAdvancedParameters() =>
+        public (int dbVariance, int overlapTolerance, int reactionSensitivity) GetAdvancedParameters() =>
             (DbVarianceSlider.Value, OverlapToleranceSlider.Value, ReactionSensitivitySlider.Value);
 
         public int GetReactionTimeWindowMs() => ReactionTimeWindowSlider.Value;

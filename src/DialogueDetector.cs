@@ -514,7 +514,7 @@ namespace SmartMixDirector
         /// Reflects the last AdaptThresholds call. AnalyzeHistory also clears it.
         /// </summary>
         public bool DidLearningUpdateThresholdsThisCycle() => thresholdsChangedByLearningThisCycle;
-        public (TimeSpan, double, double, double) GetCurrentBasicThresholds() => (windowSize, currentMinTotalActivityThreshold, currentMinIndividualContributionThreshold, currentMinMultiSpeakerThreshold);
+        public (TimeSpan windowSize, double totalActivityPercent, double individualContributionPercent, double multiSpeakerPercent) GetCurrentBasicThresholds() => (windowSize, currentMinTotalActivityThreshold, currentMinIndividualContributionThreshold, currentMinMultiSpeakerThreshold);
         /// <summary>
         /// There is only one window size, so base and current report the same window.
         /// </summary>

@@ -364,7 +364,7 @@ public partial class MainForm : Form
     private void dialogueDetectorEnableCheckbox_CheckedChanged(object? sender, EventArgs e)
     {
         dialogueDetectorEnabled = dialogueDetectorEnableCheckbox.Checked;
-        UpdateDialogueDetectorSettingsFromPanel(sender!, triggeredByAdvancedPanel: false);
+        UpdateDialogueDetectorSettingsFromPanel(sender!, isLoadingConfig: false);
 
         // The status is refreshed only while monitoring, so a stopped or idle status is never
         // replaced by a monitoring one.
@@ -386,7 +386,7 @@ public partial class MainForm : Form
         // Inverse of the mapping in InitializeUIControls: a trackbar value of 65 gives 0.65.
         dialogueSensitivity = dialogueDetectorTrackBar.Value / 100.0;
         UpdateDialogueDetectorLabel();
-        UpdateDialogueDetectorSettingsFromPanel(sender!, triggeredByAdvancedPanel: false);
+        UpdateDialogueDetectorSettingsFromPanel(sender!, isLoadingConfig: false);
     }
 
     private void UpdateDialogueDetectorLabel()
@@ -408,7 +408,7 @@ public partial class MainForm : Form
 
             // P0 multiplies by 100 and rounds, so a tot of 0.35 shows as 35 %. A window of 2.5 s
             // shows as 2.5s.
-            string labelText = $"Active AI Thresholds: Win={basicThresholds.win.TotalSeconds:F1}s, TotAct≥{basicThresholds.tot:P0}, Indv≥{basicThresholds.indv:P0}, Multi≥{basicThresholds.multi:P0}\n" +
+            string labelText = $"Active AI Thresholds: Win={basicThresholds.windowSize.TotalSeconds:F1}s, TotAct≥{basicThresholds.totalActivityPercent:P0}, Indv≥{basicThresholds.individualContributionPercent:P0}, Multi≥{basicThresholds.multiSpeakerPercent:P0}\n" +
                                $"ReactWin={currentReactionWin}ms, ReactFactor={currentReactionFactor}%";
             dialogueThresholdsLabel.SetPropertyThreadSafe(lbl => lbl.Text = labelText);
 
@@ -420,10 +420,10 @@ public partial class MainForm : Form
                 // exists. Otherwise the previous tooltip text stays.
                 mainToolTip.SetToolTip(dialogueThresholdsLabel,
                     $"Current thresholds/params used by AI Dialogue Detector:\n" +
-                    $"- Analysis Window: {basicThresholds.win.TotalSeconds:F1}s (audio history analyzed)\n" +
-                    $"- Min. Total Activity: {basicThresholds.tot:P0} (any mic activity needed)\n" +
-                    $"- Min. Indiv Contrib: {basicThresholds.indv:P0} (for a speaker to be significant)\n" +
-                    $"- Min. Multi-Speaker Overlap: {basicThresholds.multi:P0} (for 2+ active mics)\n" +
+                    $"- Analysis Window: {basicThresholds.windowSize.TotalSeconds:F1}s (audio history analyzed)\n" +
+                    $"- Min. Total Activity: {basicThresholds.totalActivityPercent:P0} (any mic activity needed)\n" +
+                    $"- Min. Indiv Contrib: {basicThresholds.individualContributionPercent:P0} (for a speaker to be significant)\n" +
+                    $"- Min. Multi-Speaker Overlap: {basicThresholds.multiSpeakerPercent:P0} (for 2+ active mics)\n" +
                     $"- Reaction Window: {currentReactionWin}ms (time for quick reaction - LEARNED if Auto ON)\n" +
                     $"- Reaction Cut Factor: {currentReactionFactor}% (aggressiveness of reaction cut - NOT LEARNED)");
             }

@@ -584,5 +584,58 @@ this.helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.lic
         }
 
         #endregion
+
+        private System.ComponentModel.IContainer components = null;
+        private MenuStrip menuStrip1;
+        private ToolStripMenuItem fileToolStripMenuItem;
+        private ToolStripMenuItem loadConfigMenuItem;
+        private ToolStripMenuItem loadLastMenuItem;
+        private ToolStripMenuItem loadDefaultMenuItem;
+        private ToolStripMenuItem saveConfigMenuItem;
+        private ToolStripMenuItem saveConfigAsMenuItem;
+        private ToolStripMenuItem exitMenuItem;
+        private ToolStripMenuItem settingsMenuItem;
+        private ToolStripMenuItem showSplashMenuItem;
+        private ToolStripMenuItem helpToolStripMenuItem;
+        private ToolStripMenuItem aboutToolStripMenuItem;
+        private ToolStripMenuItem licenseManagementMenuItem;
+        private System.Windows.Forms.Panel topPanel;
+        private System.Windows.Forms.Label dialogueThresholdsLabel;
+        private System.Windows.Forms.Label dialogueDetectorValueLabel;
+        private System.Windows.Forms.TrackBar dialogueDetectorTrackBar;
+        private System.Windows.Forms.Label dialogueDetectorLabel;
+        private System.Windows.Forms.CheckBox dialogueDetectorEnableCheckbox;
+        private System.Windows.Forms.NumericUpDown minOnAirUpDown;
+        private System.Windows.Forms.Label minOnAirLabel;
+        private System.Windows.Forms.Label thresholdValueLabel;
+        private System.Windows.Forms.NumericUpDown thresholdUpDown;
+        private System.Windows.Forms.Label thresholdLabel;
+        private System.Windows.Forms.Button connectButton;
+        private System.Windows.Forms.TextBox vMixApiPortTextBox;
+        private System.Windows.Forms.Label portLabel;
+        private System.Windows.Forms.TextBox vMixApiIpTextBox;
+        private System.Windows.Forms.Label httpLabel;
+        private System.Windows.Forms.TabControl tabControl;
+        private System.Windows.Forms.TabPage micsTab;
+        private System.Windows.Forms.TabPage splitsTab;
+        private System.Windows.Forms.Panel customSplitBuilderPanel;
+        private System.Windows.Forms.FlowLayoutPanel customSplitMicsFlowLayout;
+        private System.Windows.Forms.ComboBox customSplitVmixInputComboBox;
+        private System.Windows.Forms.TextBox customSplitFriendlyNameTextBox;
+        private System.Windows.Forms.Button addMicToCustomSplitLayoutButton;
+        private System.Windows.Forms.Button saveNewCustomSplitButton;
+        private System.Windows.Forms.Button cancelNewCustomSplitButton;
+        private System.Windows.Forms.Button addCustomSplitButton;
+        private SmartMixDirector.AdvancedLearningPanel advancedLearningPanel;
+        private System.Windows.Forms.Button startButton;
+        private System.Windows.Forms.Button stopButton;
+        private System.Windows.Forms.Button addMicButton;
+        private System.Windows.Forms.Button removeMicButton;
+        private System.Windows.Forms.Button saveButton;
+        private System.Windows.Forms.Button saveAsButton;
+        private System.Windows.Forms.Button loadButton;
+        private System.Windows.Forms.Button lastButton;
+        private System.Windows.Forms.Label statusLabel;
+        private System.Windows.Forms.Panel bottomButtonPanel;
     }
 }

@@ -133,7 +133,7 @@ namespace SmartMixDirector
                 {
                     // The server is asked even when a local activation exists; a failed server
                     // check sends the user to activation.
-                    var serverCheck = await LicenseManager.ValidateLicenseWithServerAsync(forceRevalidation: true);
+                    var serverCheck = await LicenseManager.ValidateLicenseWithServerAsync(forceServerCheck: true);
                     canProceedDirectlyToMain = serverCheck.Success;
                     if (canProceedDirectlyToMain)
                     {
@@ -148,7 +148,7 @@ namespace SmartMixDirector
                 }
                 else
                 {
-                    var serverCheck = await LicenseManager.ValidateLicenseWithServerAsync(forceRevalidation: true);
+                    var serverCheck = await LicenseManager.ValidateLicenseWithServerAsync(forceServerCheck: true);
                     // Without local activation, a successful server reply alone is not enough: an
                     // activated key must also be present.
                     canProceedDirectlyToMain = serverCheck.Success && !string.IsNullOrEmpty(LicenseManager.ActivatedKey);

@@ -1,0 +1,19 @@
+using SmartMixDirector;
+using Xunit;
+
+namespace Director.Tests;
+
+public class MainFormStartTests : FormTestBase
+{
+    [Fact]
+    public void FirstStartWritesConfigsAndShowsThreeDisconnectedMicRows()
+    {
+        var form = NewMainForm();
+
+        Assert.True(File.Exists(Path.Combine(ConfigFolder, "default.json")));
+        Assert.True(File.Exists(Path.Combine(ConfigFolder, "last.json")));
+        Assert.Equal(3, Get<List<MicRow>>(form, "micRows").Count);
+        Assert.Equal("Status: Disconnected", Status(form));
+        Assert.EndsWith("last.json", form.Text);
+    }
+}
