@@ -23,6 +23,11 @@ namespace SmartMixDirector
         public event EventHandler UIVisibilityChanged;
         private List<vMixInputInfo> allInputs;
         private MainForm mainFormInstance;
+        /// <summary>
+        /// Whether this row shows its parent-camera UI. Visible reads false whenever the Sources
+        /// tab or the form is hidden, so the row's own choice is kept here.
+        /// </summary>
+        private bool parentCamUIShown;
 
         public MicRow(string micLabelText, List<string> micOptions, List<string> camOptions, List<vMixInputInfo> vmixInputs, int dropdownWidth, MainForm mainForm)
         {
@@ -77,7 +82,7 @@ namespace SmartMixDirector
             string camToCut = CamCombo.SelectedItem?.ToString() ?? "";
             if (string.IsNullOrEmpty(camToCut) || camToCut == "None")
             {
-                if (ParentCamCombo.Visible && ParentCamCombo.SelectedItem != null)
+                if (parentCamUIShown && ParentCamCombo.SelectedItem != null)
                     camToCut = ParentCamCombo.SelectedItem.ToString() ?? "";
             }
             if (camToCut != "None" && !string.IsNullOrEmpty(camToCut))
@@ -122,9 +127,10 @@ namespace SmartMixDirector
                 showParentCamUI = allInputs.FirstOrDefault(i => i.Title != null && i.Title.Equals(selectedCam, StringComparison.OrdinalIgnoreCase))?.Type.Equals("Virtual", StringComparison.OrdinalIgnoreCase) == true;
             // The event fires only when visibility actually flips, so listeners re-layout only
             // when the row's width can change.
-            bool uiStateChanged = ParentCamLabel.Visible != showParentCamUI;
+            bool uiStateChanged = parentCamUIShown != showParentCamUI;
             ParentCamLabel.Visible = showParentCamUI;
             ParentCamCombo.Visible = showParentCamUI;
+            parentCamUIShown = showParentCamUI;
             if (showParentCamUI) PopulateParentCamCombo(selectedCam!);
             if (uiStateChanged) UIVisibilityChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -138,9 +144,10 @@ namespace SmartMixDirector
             bool showParentCamUI = false;
              if (!string.IsNullOrEmpty(selectedCam) && selectedCam != "None")
                 showParentCamUI = allInputs.FirstOrDefault(i => i.Title != null && i.Title.Equals(selectedCam, StringComparison.OrdinalIgnoreCase))?.Type.Equals("Virtual", StringComparison.OrdinalIgnoreCase) == true;
-            bool uiStateChanged = ParentCamLabel.Visible != showParentCamUI;
+            bool uiStateChanged = parentCamUIShown != showParentCamUI;
             ParentCamLabel.Visible = showParentCamUI;
             ParentCamCombo.Visible = showParentCamUI;
+            parentCamUIShown = showParentCamUI;
             if (showParentCamUI) {
                 PopulateParentCamCombo(selectedCam!);
                 if (!string.IsNullOrEmpty(parentCamName) && ParentCamCombo.Items.Contains(parentCamName))
@@ -154,7 +161,7 @@ namespace SmartMixDirector
         /// </summary>
         public string GetSelectedParentCamera()
         {
-            if (ParentCamCombo.Visible && ParentCamCombo.SelectedItem != null)
+            if (parentCamUIShown && ParentCamCombo.SelectedItem != null)
                 return ParentCamCombo.SelectedItem.ToString() ?? "None";
             return "None";
         }

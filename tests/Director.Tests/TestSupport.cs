@@ -66,7 +66,7 @@ public abstract class FormTestBase : IDisposable
 
     protected static string Status(MainForm form) => Get<Label>(form, "statusLabel").Text;
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         foreach (var form in forms) form.Dispose();
         try { Directory.Delete(DataFolder, true); } catch (IOException) { }
