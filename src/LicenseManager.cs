@@ -28,7 +28,7 @@ namespace SmartMixDirector
         private const string LITE_POLICY_UUID = "fa7566bb-5d0e-4917-a66b-d0a9f9affc6e";
         private const string STANDARD_POLICY_UUID = "0b728ddc-f68c-40cd-aee6-b41b0787ac10";
 
-        private static readonly string KEYGEN_API_BASE_URL = $"https://api.keygen.sh/v1/accounts/{KEYGEN_ACCOUNT_ID}";
+        private static readonly string KEYGEN_API_BASE_URL = Environment.GetEnvironmentVariable("KEYGEN_API_BASE_URL") is { Length: > 0 } baseUrl ? baseUrl : $"https://api.keygen.sh/v1/accounts/{KEYGEN_ACCOUNT_ID}";
 
         private static readonly HttpClient _httpClient;
         private static ActivationInfo _currentActivation;

@@ -1,6 +1,4 @@
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Xml.Linq;
 using SmartMixDirector;
 using Stubs;
@@ -24,15 +22,6 @@ public abstract class MixerTestBase : FormTestBase
         InputsFile = Path.Combine(DataFolder, "inputs.xml");
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "inputs.xml"), InputsFile);
         mixer = new MixerStandIn(Port, InputsFile, line => { lock (calls) calls.Add(line); });
-    }
-
-    protected static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
     }
 
     protected List<string> Calls() { lock (calls) return new List<string>(calls); }

@@ -1,6 +1,9 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using SmartMixDirector;
+using Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,6 +19,17 @@ public abstract class FormTestBase : IDisposable
     protected readonly string DataFolder;
     protected string ConfigFolder => Path.Combine(DataFolder, "SmartMixDirector");
     private readonly List<Form> forms = new();
+    private static readonly LicenceStandIn LicenceServer;
+
+    /// <summary>
+    /// Points LicenseManager at the licence server stand-in before any test touches it.
+    /// </summary>
+    static FormTestBase()
+    {
+        int port = FreePort();
+        LicenceServer = new LicenceStandIn(port);
+        Environment.SetEnvironmentVariable("KEYGEN_API_BASE_URL", $"http://127.0.0.1:{port}/v1/accounts/test");
+    }
 
     protected FormTestBase()
     {
@@ -36,6 +50,15 @@ public abstract class FormTestBase : IDisposable
         return form;
     }
 
+    protected static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     protected static void Pump(Func<bool> until, int timeoutMs = 10000)
     {
         var watch = Stopwatch.StartNew();
@@ -45,6 +68,12 @@ public abstract class FormTestBase : IDisposable
             Application.DoEvents();
             Thread.Sleep(10);
         }
+    }
+
+    protected static T Await<T>(Task<T> task)
+    {
+        Pump(() => task.IsCompleted, 30000);
+        return task.Result;
     }
 
     protected static void PumpFor(int milliseconds)
@@ -63,6 +92,24 @@ public abstract class FormTestBase : IDisposable
     /// Calls a handler the way its button or menu item does.
     /// </summary>
     protected static void Click(MainForm form, string handler) => Call(form, handler, form, EventArgs.Empty);
+
+    /// <summary>
+    /// Answers the next modal dialog that matches from a timer, since ShowDialog blocks the test's
+    /// thread until it closes; inspect sees the dialog first.
+    /// </summary>
+    protected static void Answer(Func<Form, bool> match, DialogResult result, Action<Form>? inspect = null)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => match(f) && f.Visible);
+            if (dialog == null) return;
+            timer.Stop();
+            inspect?.Invoke(dialog);
+            dialog.DialogResult = result;
+        };
+        timer.Start();
+    }
 
     protected static string Status(MainForm form) => Get<Label>(form, "statusLabel").Text;
 
