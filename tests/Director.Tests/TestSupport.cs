@@ -111,6 +111,13 @@ public abstract class FormTestBase : IDisposable
         timer.Start();
     }
 
+    /// <summary>
+    /// Answers the next message box, adding its text to texts.
+    /// </summary>
+    protected static void AnswerMessageBox(DialogResult result, List<string> texts) =>
+        Answer(f => f.GetType().Name == "MessageBoxForm", result,
+            f => texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(f)));
+
     protected static string Status(MainForm form) => Get<Label>(form, "statusLabel").Text;
 
     public virtual void Dispose()

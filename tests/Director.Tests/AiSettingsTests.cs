@@ -1,0 +1,48 @@
+using System.Text.Json;
+using SmartMixDirector;
+using Xunit;
+
+namespace Director.Tests;
+
+public class AiSettingsTests : FormTestBase
+{
+    [Fact]
+    public void SensitivityAdvancedAutoLearningAndResetDriveTheDetector()
+    {
+        var form = NewMainForm();
+        var detector = Get<DialogueDetector>(form, "dialogueDetector");
+        var panel = Get<AdvancedLearningPanel>(form, "advancedLearningPanel");
+
+        Get<TrackBar>(form, "dialogueDetectorTrackBar").Value = 100;
+        Assert.Equal(2.0, detector.GetCurrentBasicThresholds().windowSize.TotalSeconds);
+        Assert.StartsWith("Active AI Thresholds: Win=2.0s", Get<Label>(form, "dialogueThresholdsLabel").Text);
+
+        panel.AdvancedSettingsCheckbox.Checked = true;
+        panel.WindowSizeSlider.Value = 60;
+        panel.MultiSpeakerSlider.Value = 20;
+        Assert.Equal((6.0, 0.20), (detector.GetCurrentBasicThresholds().windowSize.TotalSeconds, detector.GetCurrentBasicThresholds().multiSpeakerPercent));
+
+        panel.EnableAutoLearningCheckbox.Checked = true;
+        Assert.False(panel.AdvancedSettingsCheckbox.Checked);
+        panel.AdvancedSettingsCheckbox.Checked = true;
+        Assert.False(panel.EnableAutoLearningCheckbox.Checked);
+
+        Call(Get<Button>(panel, "resetButton"), "OnClick", EventArgs.Empty);
+        Assert.Equal(new[] { 35, 30, 10, 5, 10, 15, 20, 750, 60, 0 }, new[] { panel.WindowSizeSlider, panel.TotalActivitySlider, panel.IndividualContributionSlider,
+            panel.MultiSpeakerSlider, panel.DbVarianceSlider, panel.OverlapToleranceSlider, panel.ReactionSensitivitySlider, panel.ReactionTimeWindowSlider,
+            panel.ReactionMinOnAirFactorSlider, panel.LearningInfluenceSlider }.Select(s => s.Value));
+    }
+
+    [Fact]
+    public void ShowIntroSplashToggleIsWrittenToLastConfig()
+    {
+        var form = NewMainForm();
+        var item = Get<ToolStripMenuItem>(form, "showSplashMenuItem");
+
+        item.Checked = false;
+        Click(form, "showSplashMenuItem_Click");
+
+        using var last = JsonDocument.Parse(File.ReadAllText(Path.Combine(ConfigFolder, "last.json")));
+        Assert.Equal(JsonValueKind.False, last.RootElement.GetProperty("ShowIntroSplash").ValueKind);
+    }
+}
