@@ -10,9 +10,9 @@ namespace Stubs;
 /// the functions CutDirect, PreviewInput and PTZMoveToVirtualInputPosition. Active and preview
 /// start from the file and then follow the functions received. Each function call is reported.
 /// </summary>
-public class MixerStandIn : IDisposable
+public class MixerStandIn : StandInServer
 {
-    private readonly HttpListener listener = new();
+    private readonly object stateLock = new();
     private readonly string inputsFile;
     private readonly Action<string> report;
     private string? active;
@@ -22,31 +22,15 @@ public class MixerStandIn : IDisposable
     {
         this.inputsFile = inputsFile;
         this.report = report;
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Start(port);
     }
 
-    private void Serve()
-    {
-        while (listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = listener.GetContext(); }
-            catch (Exception) { return; }
-            var (status, body) = Handle(context.Request);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "text/xml";
-            var bytes = System.Text.Encoding.UTF8.GetBytes(body);
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
-    }
+    protected override string ContentType => "text/xml";
 
-    private (int, string) Handle(HttpListenerRequest request)
+    protected override (int, string) Handle(HttpListenerRequest request)
     {
         if (request.Url.AbsolutePath.TrimEnd('/') != "/api") return (404, "Not found");
-        lock (listener)
+        lock (stateLock)
         {
             XDocument state = XDocument.Load(inputsFile);
             string? function = request.QueryString["Function"];
@@ -75,6 +59,4 @@ public class MixerStandIn : IDisposable
             }
         }
     }
-
-    public void Dispose() => listener.Close();
 }
