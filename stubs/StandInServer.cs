@@ -30,12 +30,18 @@ public abstract class StandInServer : IDisposable
             HttpListenerContext context;
             try { context = listener.GetContext(); }
             catch (Exception) { return; }
-            var (status, body) = Handle(context.Request);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = ContentType;
-            byte[] bytes = Encoding.UTF8.GetBytes(body);
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            int status; string body;
+            try { (status, body) = Handle(context.Request); }
+            catch (Exception ex) { (status, body) = (500, ex.Message); }
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = ContentType;
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception) { } // The client went away before the answer was written.
         }
     }
 

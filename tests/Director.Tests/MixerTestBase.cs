@@ -32,7 +32,8 @@ public abstract class MixerTestBase : FormTestBase
     {
         var doc = XDocument.Load(InputsFile);
         doc.Descendants("input").Single(i => (string)i.Attribute("title") == title).SetAttributeValue("meterF1", level);
-        doc.Save(InputsFile);
+        doc.Save(InputsFile + ".new");
+        File.Replace(InputsFile + ".new", InputsFile, null);
     }
 
     /// <summary>
