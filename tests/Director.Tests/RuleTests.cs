@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Director.Tests;
 
-public class DialogueDetectorTests
+public class DialogueDetectorTests : FormTestBase
 {
     private static HashSet<string> Mics(params string[] mics) => new(mics);
 
