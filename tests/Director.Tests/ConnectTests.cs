@@ -28,14 +28,12 @@ public class ConnectTests : MixerTestBase
     {
         var form = NewMainForm();
         Get<TextBox>(form, "vMixApiIpTextBox").Text = "";
-        Click(form, "connectButton_Click");
-        Pump(() => Status(form) != "Status: Connecting...");
+        Connect(form);
         Assert.Equal("Error: IP Address and Port cannot be empty.", Status(form));
 
         Get<TextBox>(form, "vMixApiIpTextBox").Text = "127.0.0.1";
         Get<TextBox>(form, "vMixApiPortTextBox").Text = FreePort().ToString();
-        Click(form, "connectButton_Click");
-        Pump(() => Status(form) != "Status: Connecting...");
+        Connect(form);
         Assert.StartsWith("Error: Connection Error: ", Status(form));
         Assert.False(Get<bool>(form, "isConnected"));
         Assert.Equal("Connect", Get<Button>(form, "connectButton").Text);

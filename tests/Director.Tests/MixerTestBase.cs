@@ -51,10 +51,18 @@ public abstract class MixerTestBase : FormTestBase
         var form = NewMainForm();
         Get<TextBox>(form, "vMixApiIpTextBox").Text = "127.0.0.1";
         Get<TextBox>(form, "vMixApiPortTextBox").Text = Port.ToString();
-        Click(form, "connectButton_Click");
-        Pump(() => Status(form) != "Status: Connecting...");
+        Connect(form);
         Assert.Equal("Status: Connected - Idle", Status(form));
         return form;
+    }
+
+    /// <summary>
+    /// Clicks Connect and waits until the attempt has ended.
+    /// </summary>
+    protected static void Connect(MainForm form)
+    {
+        Click(form, "connectButton_Click");
+        Pump(() => Status(form) != "Status: Connecting...");
     }
 
     protected static void MapRow(MainForm form, int row, string mic, string cam)

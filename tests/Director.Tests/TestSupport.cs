@@ -79,7 +79,7 @@ public abstract class FormTestBase : IDisposable
     protected static void PumpFor(int milliseconds)
     {
         var watch = Stopwatch.StartNew();
-        while (watch.ElapsedMilliseconds < milliseconds) { Application.DoEvents(); Thread.Sleep(10); }
+        Pump(() => watch.ElapsedMilliseconds >= milliseconds, milliseconds + 1000);
     }
 
     protected static T Get<T>(object target, string field) =>
