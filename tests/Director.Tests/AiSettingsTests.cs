@@ -1,5 +1,6 @@
 using System.Text.Json;
 using SmartMixDirector;
+using SmartMixDirector.Forms;
 using Xunit;
 
 namespace Director.Tests;
@@ -44,5 +45,43 @@ public class AiSettingsTests : FormTestBase
 
         using var last = JsonDocument.Parse(File.ReadAllText(Path.Combine(ConfigFolder, "last.json")));
         Assert.Equal(JsonValueKind.False, last.RootElement.GetProperty("ShowIntroSplash").ValueKind);
+    }
+}
+
+public class DialogueSettingsFormTests : FormTestBase
+{
+    [Fact]
+    public void RestoreDefaultsAsksFirstAndSaveOrCancelCloseTheDialog()
+    {
+        var seen = new List<decimal[]>();
+        Assert.Equal(DialogResult.OK, ShowAndClick("saveButton", dialog =>
+        {
+            Get<CheckBox>(dialog, "enableManualSettingsCheckbox").Checked = true;
+            foreach (var (name, value) in new[] { ("windowSizeUpDown", 6.5m), ("minTotalActivityUpDown", 50m), ("minSpeakerActivityUpDown", 20m), ("minMultiSpeakerActivityUpDown", 15m) })
+                Get<NumericUpDown>(dialog, name).Value = value;
+            foreach (var answer in new[] { DialogResult.No, DialogResult.Yes })
+            {
+                Answer(f => f.Text == "Confirm Restore", answer);
+                Answer(f => f.Text == "Restore Complete", DialogResult.OK);
+                Get<Button>(dialog, "restoreDefaultsButton").PerformClick();
+                seen.Add(Values(dialog));
+            }
+        }));
+        Assert.Equal(new[] { 1, 6.5m, 50, 20, 15 }, seen[0]);
+        Assert.Equal(new[] { 0, 3.5m, 30, 10, 5 }, seen[1]);
+
+        Assert.Equal(DialogResult.Cancel, ShowAndClick("cancelButton", dialog => { }));
+    }
+
+    private static decimal[] Values(DialogueSettingsForm dialog) =>
+        new[] { Get<CheckBox>(dialog, "enableManualSettingsCheckbox").Checked ? 1 : 0 }.Select(c => (decimal)c)
+            .Concat(new[] { "windowSizeUpDown", "minTotalActivityUpDown", "minSpeakerActivityUpDown", "minMultiSpeakerActivityUpDown" }
+                .Select(name => Get<NumericUpDown>(dialog, name).Value)).ToArray();
+
+    private static DialogResult ShowAndClick(string button, Action<DialogueSettingsForm> script)
+    {
+        using var dialog = new DialogueSettingsForm();
+        dialog.Shown += (s, e) => { script(dialog); Get<Button>(dialog, button).PerformClick(); };
+        return dialog.ShowDialog();
     }
 }

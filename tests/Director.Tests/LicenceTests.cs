@@ -6,12 +6,22 @@ namespace Director.Tests;
 public class LicenceTests : FormTestBase
 {
     [Fact]
-    public void ActivationIsRefusedByTheServer()
+    public void ActivationDialogRefusesAnEmptyKeyAndOneTheServerRejects()
     {
-        var response = Await(LicenseManager.ActivateLicenseAsync("MADE-UP-KEY-1234"));
+        var texts = new List<string>();
+        Answer(f => f is ActivationForm, DialogResult.Cancel, f =>
+        {
+            var activate = Get<Button>(f, "btnActivate");
+            AnswerMessageBox(DialogResult.OK, texts);
+            activate.PerformClick();
+            Get<TextBox>(f, "txtLicenseKey").Text = "MADE-UP-KEY-1234";
+            AnswerMessageBox(DialogResult.OK, texts);
+            activate.PerformClick();
+            Pump(() => texts.Count == 2 && activate.Enabled);
+        });
+        using (var dialog = new ActivationForm()) dialog.ShowDialog();
 
-        Assert.False(response.Success);
-        Assert.Equal("License key is invalid or not found.", response.Message);
+        Assert.Equal(new[] { "Please enter your license key.", "Activation failed: License key is invalid or not found." }, texts);
         Assert.False(LicenseManager.IsActivated);
         Assert.Equal(LicenseStatus.Unactivated, LicenseManager.CurrentStatus);
         Assert.Contains("Status: Forbidden", File.ReadAllText(Path.Combine(ConfigFolder, "SmartMixDirector_Activity.log")));

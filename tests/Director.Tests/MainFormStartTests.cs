@@ -6,6 +6,18 @@ namespace Director.Tests;
 public class MainFormStartTests : FormTestBase
 {
     [Fact]
+    public void StartWithoutActivationOpensActivationAndDoesNotProceed()
+    {
+        bool activationOpened = false;
+        Answer(f => f is ActivationForm, DialogResult.Cancel, f => activationOpened = true);
+        using var splash = new SplashForm();
+        Application.Run(splash);
+
+        Assert.True(activationOpened);
+        Assert.False(splash.ShouldProceedToMainForm());
+    }
+
+    [Fact]
     public void FirstStartWritesConfigsAndShowsThreeDisconnectedMicRows()
     {
         var form = NewMainForm();
