@@ -57,7 +57,7 @@ public class DialogueSettingsFormTests : FormTestBase
         Assert.Equal(DialogResult.OK, ShowAndClick("saveButton", dialog =>
         {
             Get<CheckBox>(dialog, "enableManualSettingsCheckbox").Checked = true;
-            foreach (var (name, value) in new[] { ("windowSizeUpDown", 6.5m), ("minTotalActivityUpDown", 50m), ("minSpeakerActivityUpDown", 20m), ("minMultiSpeakerActivityUpDown", 15m) })
+            foreach (var (name, value) in UpDowns.Zip(new[] { 6.5m, 50m, 20m, 15m }, (n, v) => (n, v)))
                 Get<NumericUpDown>(dialog, name).Value = value;
             foreach (var answer in new[] { DialogResult.No, DialogResult.Yes })
             {
@@ -73,10 +73,14 @@ public class DialogueSettingsFormTests : FormTestBase
         Assert.Equal(DialogResult.Cancel, ShowAndClick("cancelButton", dialog => { }));
     }
 
+    private static readonly string[] UpDowns = { "windowSizeUpDown", "minTotalActivityUpDown", "minSpeakerActivityUpDown", "minMultiSpeakerActivityUpDown" };
+
+    /// <summary>
+    /// The manual settings checkbox as 1 or 0, then the four values.
+    /// </summary>
     private static decimal[] Values(DialogueSettingsForm dialog) =>
-        new[] { Get<CheckBox>(dialog, "enableManualSettingsCheckbox").Checked ? 1 : 0 }.Select(c => (decimal)c)
-            .Concat(new[] { "windowSizeUpDown", "minTotalActivityUpDown", "minSpeakerActivityUpDown", "minMultiSpeakerActivityUpDown" }
-                .Select(name => Get<NumericUpDown>(dialog, name).Value)).ToArray();
+        new[] { Get<CheckBox>(dialog, "enableManualSettingsCheckbox").Checked ? 1m : 0m }
+            .Concat(UpDowns.Select(name => Get<NumericUpDown>(dialog, name).Value)).ToArray();
 
     private static DialogResult ShowAndClick(string button, Action<DialogueSettingsForm> script)
     {
