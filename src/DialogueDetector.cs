@@ -353,11 +353,11 @@ namespace SmartMixDirector
                                 !currentSignificantParticipants.Contains(_lastPrimarySignificantSpeakerTitle);
 
                 // A turn ends when the previous primary speaker is no longer primary or no longer
-                // significant, including when nobody is. The end time comes from the wall clock,
-                // not from the sample timestamps.
+                // significant, including when nobody is. The end time is the timestamp of that
+                // speaker's last active sample in the window, or MinValue if none is left.
                 if (turnEnded)
                 {
-                    _lastPrimarySpeakerTurnEndTime = DateTime.UtcNow;
+                    _lastPrimarySpeakerTurnEndTime = samples.LastOrDefault(s => s.ActiveMics.Contains(_lastPrimarySignificantSpeakerTitle)).Time;
                     _previousSpeakerTurnJustEndedThisCycle = true;
                 }
             }
@@ -368,13 +368,16 @@ namespace SmartMixDirector
             // 2. There was a previous primary speaker (_lastPrimarySignificantSpeakerTitle != null).
             // 3. The new current primary speaker is different from the previous one.
             // 4. The previous primary speaker's turn *just* ended (stopped being primary or significant in the current window).
-            // 5. The reaction happened within the _currentReactionTimeWindowMs.
+            // 5. The reaction happened within the _currentReactionTimeWindowMs: the new primary
+            //    speaker's first active sample at or after that end time comes within the window.
+            DateTime reactionStartTime = currentPrimarySpeakerInWindow == null ? DateTime.MinValue : samples.FirstOrDefault(s => s.Time >= _lastPrimarySpeakerTurnEndTime && s.ActiveMics.Contains(currentPrimarySpeakerInWindow)).Time;
             if (currentPrimarySpeakerInWindow != null &&
                 _lastPrimarySignificantSpeakerTitle != null &&
                 !currentPrimarySpeakerInWindow.Equals(_lastPrimarySignificantSpeakerTitle, StringComparison.OrdinalIgnoreCase) &&
                 _previousSpeakerTurnJustEndedThisCycle && // The turn that just ENDED
                 _lastPrimarySpeakerTurnEndTime != DateTime.MinValue && // Ensures a valid end time was recorded
-                (DateTime.UtcNow - _lastPrimarySpeakerTurnEndTime) <= TimeSpan.FromMilliseconds(_currentReactionTimeWindowMs)
+                reactionStartTime >= _lastPrimarySpeakerTurnEndTime &&
+                (reactionStartTime - _lastPrimarySpeakerTurnEndTime) <= TimeSpan.FromMilliseconds(_currentReactionTimeWindowMs)
             )
             {
                 // The elapsed time is kept for learning only while learning is on, and it feeds
@@ -385,7 +388,7 @@ namespace SmartMixDirector
                 // The person whose turn just ended (_lastPrimarySignificantSpeakerTitle) is what reactingSpeaker reacted to.
                 overlappedSpeaker = _lastPrimarySignificantSpeakerTitle; // This is the speaker who was "overlapped" by the reaction.
 
-                double timeTaken = (DateTime.UtcNow - _lastPrimarySpeakerTurnEndTime).TotalMilliseconds;
+                double timeTaken = (reactionStartTime - _lastPrimarySpeakerTurnEndTime).TotalMilliseconds;
                 LogStaticMessage($"REACTION DETECTED: '{reactingSpeaker}' (New Primary) reacted to '{overlappedSpeaker}'. Time diff: {timeTaken:F1}ms. Window: {_currentReactionTimeWindowMs}ms.");
                 if (isLearningEnabled)
                 {

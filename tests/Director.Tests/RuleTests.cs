@@ -26,7 +26,7 @@ public class DialogueDetectorTests : FormTestBase
     }
 
     [Fact]
-    public void NewPrimarySpeakerWithinTheReactionWindowIsAQuickReaction()
+    public void NewPrimarySpeakerWithinTheReactionWindowIsAQuickReactionAndOneAfterItIsNot()
     {
         var detector = new DialogueDetector();
         Assert.False(Feed(detector, 10, "Mic1").IsQuickReaction);
@@ -36,6 +36,13 @@ public class DialogueDetectorTests : FormTestBase
 
         Assert.True(metrics.IsQuickReaction);
         Assert.Equal(("Mic2", "Mic1"), (metrics.ReactingSpeaker, metrics.PreviousSignificantSpeaker));
+
+        // Mic2 starts a second after Mic1's last sample, past the 750 ms window.
+        var late = new DialogueDetector();
+        Feed(late, 10, "Mic1");
+        Thread.Sleep(1000);
+        var lateMetrics = Enumerable.Range(0, 20).Select(_ => Feed(late, 1, "Mic2")).ToList();
+        Assert.DoesNotContain(lateMetrics, m => m.IsQuickReaction);
     }
 
     [Fact]
