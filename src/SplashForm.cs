@@ -211,6 +211,9 @@ namespace SmartMixDirector
                 // The value is at most 2500 here, so the int cast cannot overflow.
                 await Task.Delay((int)finalRequiredDelay);
             }
+            // Closed by the user during the check or the delay: there is no owner for the
+            // activation dialog, and the start does not proceed.
+            if (IsDisposed) return;
 
             if (!canProceedDirectlyToMain)
             {
@@ -409,8 +412,10 @@ namespace SmartMixDirector
                 if (logoBytes != null && logoBytes.Length > 0)
                 {
                     using (var ms = new MemoryStream(logoBytes))
+                    using (var streamImage = Image.FromStream(ms)) // Convert byte[] to Image
                     {
-                        logoPictureBox.Image = Image.FromStream(ms); // Convert byte[] to Image
+                        // A copy, because an image read from a stream needs that stream for its lifetime.
+                        logoPictureBox.Image = new Bitmap(streamImage);
                     }
                     MainForm.LogStaticMessage("[SplashForm] Splash Logo loaded successfully from Resources (converted from byte[]).");
                 }
@@ -460,7 +465,8 @@ namespace SmartMixDirector
                 g.Clear(Color.DarkSlateGray);
                 using (var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
                 {
-                    g.DrawString("Logo\nNot Found", new Font("Segoe UI", 16, FontStyle.Bold), Brushes.LightGray, g.VisibleClipBounds, sf);
+                    using (var placeholderFont = new Font("Segoe UI", 16, FontStyle.Bold))
+                        g.DrawString("Logo\nNot Found", placeholderFont, Brushes.LightGray, g.VisibleClipBounds, sf);
                 }
             }
             // Kept in a field so Dispose can release it.
