@@ -297,12 +297,12 @@ namespace SmartMixDirector
         {
             Action updateAction = () =>
             {
-                // The int cast truncates rather than rounds. For example, 3.57 s gives 35 (3.5 s),
-                // and a fraction of 0.357 gives 35%.
+                // The window is truncated, so 3.57 s gives 35 (3.5 s). Fractions are rounded, so
+                // 0.357 gives 36% and 0.29, whose product lands just below 29, gives 29%.
                 int newWindowVal = Math.Clamp((int)(window.TotalSeconds * 10), WindowSizeSlider.Minimum, WindowSizeSlider.Maximum);
-                int newTotalActVal = Math.Clamp((int)(totalAct * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
-                int newIndvVal = Math.Clamp((int)(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
-                int newMultiVal = Math.Clamp((int)(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
+                int newTotalActVal = Math.Clamp((int)Math.Round(totalAct * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
+                int newIndvVal = Math.Clamp((int)Math.Round(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
+                int newMultiVal = Math.Clamp((int)Math.Round(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
                 int newReactionWindowVal = Math.Clamp((int)reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
                 int newReactionFactorVal = Math.Clamp((int)reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
 
@@ -328,9 +328,9 @@ namespace SmartMixDirector
             Action updateAction = () =>
             {
                 int newWindowVal = Math.Clamp((int)(win.TotalSeconds * 10), WindowSizeSlider.Minimum, WindowSizeSlider.Maximum);
-                int newTotalActVal = Math.Clamp((int)(total * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
-                int newIndvVal = Math.Clamp((int)(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
-                int newMultiVal = Math.Clamp((int)(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
+                int newTotalActVal = Math.Clamp((int)Math.Round(total * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
+                int newIndvVal = Math.Clamp((int)Math.Round(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
+                int newMultiVal = Math.Clamp((int)Math.Round(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
                 int newReactionWindowVal = Math.Clamp((int)reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
                 int newReactionFactorVal = Math.Clamp((int)reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
 
