@@ -484,11 +484,13 @@ public partial class MainForm : Form
             if (actualScrollableChild != null && actualScrollableChild.VerticalScroll.Visible)
             {
                 hasScrollbar = true;
+                targetScrollPanel = actualScrollableChild;
                 scrollPosition = actualScrollableChild.VerticalScroll.Value;
             }
             else if (this.advancedLearningPanel.VerticalScroll.Visible)
             {
                 hasScrollbar = true;
+                targetScrollPanel = this.advancedLearningPanel;
                 scrollPosition = this.advancedLearningPanel.VerticalScroll.Value;
             }
         }
@@ -527,9 +529,8 @@ public partial class MainForm : Form
         // Restore scroll position ONLY if panels were scrollable and not disposed/collapsed
         if (this.advancedLearningPanel != null)
         {
-            // Same preference as during capture: the child panel first, then the advanced panel
-            // itself.
-            targetScrollPanel = actualScrollableChild ?? this.advancedLearningPanel;
+            // The panel whose position was captured above.
+            targetScrollPanel ??= this.advancedLearningPanel;
 
             // Restore only if a scrollbar existed before and is still visible. A position below
             // Minimum is left alone. A position above Maximum is moved to Maximum.
