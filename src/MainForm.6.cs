@@ -494,6 +494,8 @@ namespace SmartMixDirector
                 catch (Exception ex) { LogStaticMessage("Error fetching initial program state in StartMonitoring: " + ex.Message); _currentlyLiveInVmix = null; lastActiveCamera = string.Empty; }
             }
             else { _currentlyLiveInVmix = null; lastActiveCamera = string.Empty; }
+            // A disconnect or a second start may have come while the request was pending.
+            if (!isConnected || isMonitoring) return;
 
             isMonitoring = true;
             // PTZ transition state is cleared on both start and stop so a half-finished transition
