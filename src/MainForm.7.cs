@@ -75,6 +75,7 @@ namespace SmartMixDirector
             };
             removeMicButton.FlatAppearance.BorderSize = 0; 
             removeMicButton.Click += new EventHandler(RemoveMicSelectorFromBuilder_Click); // Add event handler for removal
+            removeMicButton.Disposed += (s, e) => removeMicButton.Font.Dispose(); // The button's own font goes with it
 
             innerFlowLayout.Controls.Add(newMicComboBox);
             innerFlowLayout.Controls.Add(removeMicButton);
@@ -100,6 +101,8 @@ namespace SmartMixDirector
                 if (panelIndex!= -1) {
                     customSplitMicsFlowLayout.Controls.RemoveAt(panelIndex);
                     currentCustomSplitMicSelectorPanels.Remove(panelToRemove);
+                    // Disposed once this click, raised by a button inside the panel, is done.
+                    BeginInvoke(new Action(panelToRemove.Dispose));
 
                     // Remove preceding '+' label if it's not the first selector
                     if (panelIndex > 0 && (panelIndex -1) < customSplitMicsFlowLayout.Controls.Count) {
@@ -154,6 +157,7 @@ namespace SmartMixDirector
 
                 // Suspending layout avoids a relayout for every selector re-added in the loop.
                 customSplitMicsFlowLayout.SuspendLayout();
+                foreach (Control oldSelectorControl in customSplitMicsFlowLayout.Controls.Cast<Control>().ToList()) oldSelectorControl.Dispose();
                 customSplitMicsFlowLayout.Controls.Clear(); 
                 currentCustomSplitMicSelectorPanels.Clear();
                 
