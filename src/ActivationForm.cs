@@ -347,8 +347,10 @@ namespace SmartMixDirector
             if (logoBytes != null && logoBytes.Length > 0)
             {
                 using (MemoryStream ms = new MemoryStream(logoBytes))
+                using (Image streamImage = Image.FromStream(ms))
                 {
-                    pictureBoxLogo.Image = Image.FromStream(ms);
+                    // A copy, because an image read from a stream needs that stream for its lifetime.
+                    pictureBoxLogo.Image = new Bitmap(streamImage);
                 }
             }
             else
