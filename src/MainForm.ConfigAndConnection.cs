@@ -286,8 +286,8 @@ namespace SmartMixDirector
             }
             else if (advancedManualMode)
             {
-                (TimeSpan debounce, double asm, double osm, double ptr) = advancedLearningPanel.GetThresholds();
-                dialogueDetector.SetCustomBasicThresholds(debounce, asm, osm, ptr);
+                (TimeSpan windowSize, double totalActivity, double individualContribution, double multiSpeaker) = advancedLearningPanel.GetThresholds();
+                dialogueDetector.SetCustomBasicThresholds(windowSize, totalActivity, individualContribution, multiSpeaker);
                 (int dbVariance, int overlapTol, int reactSensVal) = advancedLearningPanel.GetAdvancedParameters();
                 dialogueDetector.SetAdvancedAnalysisParameters(dbVariance, overlapTol, reactSensVal);
                 int reactTimeWindowMs = advancedLearningPanel.GetReactionTimeWindowMs();
@@ -305,12 +305,12 @@ namespace SmartMixDirector
                     if (isLoadingConfig) LogStaticMessage($"[UpdateSettings] Config Loaded in General Sensitivity Mode. Detector reset to sensitivity-derived values.");
                     else LogStaticMessage($"[UpdateSettings] General Sensitivity Slider Changed. Detector reset to sensitivity-derived values.");
                 }
-                (TimeSpan debounce, double asm, double osm, double ptr) = dialogueDetector.GetCurrentBasicThresholds();
+                (TimeSpan windowSize, double totalActivity, double individualContribution, double multiSpeaker) = dialogueDetector.GetCurrentBasicThresholds();
                 (int dbVariance, int overlapTol, int reactSens) = dialogueDetector.GetCurrentAdvancedParameters();
                 int genericReactionTimeWindowMs = dialogueDetector.GetCurrentReactionTimeWindowMs();
                 int genericReactionMinOnAirFactorPercent = dialogueDetector.GetCurrentReactionMinOnAirFactorPercent();
                 _currentActiveReactionMinOnAirFactorPercent = genericReactionMinOnAirFactorPercent;
-                advancedLearningPanel.SetThresholdsFromEngine(debounce, asm, osm, ptr, genericReactionTimeWindowMs, genericReactionMinOnAirFactorPercent);
+                advancedLearningPanel.SetThresholdsFromEngine(windowSize, totalActivity, individualContribution, multiSpeaker, genericReactionTimeWindowMs, genericReactionMinOnAirFactorPercent);
                 // TrackBar.Value throws ArgumentOutOfRangeException outside Minimum..Maximum, and
                 // detector values (learned or derived) can fall outside the slider range, so each
                 // value is clamped first.

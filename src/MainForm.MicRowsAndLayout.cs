@@ -135,7 +135,7 @@ namespace SmartMixDirector
              if (oldTable != null) { micRowsScrollPanel.Controls.Remove(oldTable); oldTable.Dispose(); }
              // Handlers are removed from the old rows before the list is cleared, so discarded
              // rows can no longer trigger a layout pass.
-             foreach (var mr_old in micRows) { mr_old.UIVisibilityChanged -= MicRow_UIVisibilityChanged; }
+             foreach (var oldRow in micRows) { oldRow.UIVisibilityChanged -= MicRow_UIVisibilityChanged; }
              micRows.Clear();
              // Both lists hold every titled input in input-number order, not filtered by type,
              // with "None" always first.
@@ -150,11 +150,11 @@ namespace SmartMixDirector
              // each lambda needs its own row index. Saved selections are applied before the
              // handlers are attached, so each row doesn't report during setup; one
              // UpdateMicCamSelections(-1) runs at the end instead.
-             int MIN_GROUPED_SLOTS_WIDTH_ESTIMATE = 150; TableLayoutPanel tablePanel = new TableLayoutPanel {Dock = DockStyle.Top, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, ColumnCount = 1, Margin = Padding.Empty, Padding = new Padding(0,0,0,3), CellBorderStyle = TableLayoutPanelCellBorderStyle.None }; tablePanel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize)); tablePanel.RowCount = count; for (int i = 0; i < count; i++) { tablePanel.RowStyles.Add(new RowStyle(SizeType.AutoSize)); MicRow row = new MicRow($"Mic {i + 1}", micInputTitles, camInputTitles, vMixInputs, MIN_GROUPED_SLOTS_WIDTH_ESTIMATE, this); row.Panel.Anchor = AnchorStyles.Top | AnchorStyles.Left; row.Panel.Margin = new Padding(0, 0, 0, 1); row.UIVisibilityChanged += MicRow_UIVisibilityChanged; if (i < selectionsToTry.Count) { var selTuple = selectionsToTry[i]; if (row.MicCombo.Items.Contains(selTuple.MicInput)) row.MicCombo.SelectedItem = selTuple.MicInput; else if (row.MicCombo.Items.Count > 0) row.MicCombo.SelectedIndex = 0; if (row.CamCombo.Items.Contains(selTuple.CamInput)) row.CamCombo.SelectedItem = selTuple.CamInput; else if (row.CamCombo.Items.Count > 0) row.CamCombo.SelectedIndex = 0; row.SetSelectedParentCamera(selTuple.ParentCam); } else { if (row.MicCombo.Items.Count > 0) row.MicCombo.SelectedIndex = 0; if (row.CamCombo.Items.Count > 0) row.CamCombo.SelectedIndex = 0; } int captureIndex = i; row.MicCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); row.CamCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); row.ParentCamCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); micRows.Add(row); tablePanel.Controls.Add(row.Panel, 0, i); }
+             int micRowDropdownWidth = 150; TableLayoutPanel tablePanel = new TableLayoutPanel {Dock = DockStyle.Top, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, ColumnCount = 1, Margin = Padding.Empty, Padding = new Padding(0,0,0,3), CellBorderStyle = TableLayoutPanelCellBorderStyle.None }; tablePanel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize)); tablePanel.RowCount = count; for (int i = 0; i < count; i++) { tablePanel.RowStyles.Add(new RowStyle(SizeType.AutoSize)); MicRow row = new MicRow($"Mic {i + 1}", micInputTitles, camInputTitles, vMixInputs, micRowDropdownWidth, this); row.Panel.Anchor = AnchorStyles.Top | AnchorStyles.Left; row.Panel.Margin = new Padding(0, 0, 0, 1); row.UIVisibilityChanged += MicRow_UIVisibilityChanged; if (i < selectionsToTry.Count) { var selTuple = selectionsToTry[i]; if (row.MicCombo.Items.Contains(selTuple.MicInput)) row.MicCombo.SelectedItem = selTuple.MicInput; else if (row.MicCombo.Items.Count > 0) row.MicCombo.SelectedIndex = 0; if (row.CamCombo.Items.Contains(selTuple.CamInput)) row.CamCombo.SelectedItem = selTuple.CamInput; else if (row.CamCombo.Items.Count > 0) row.CamCombo.SelectedIndex = 0; row.SetSelectedParentCamera(selTuple.ParentCam); } else { if (row.MicCombo.Items.Count > 0) row.MicCombo.SelectedIndex = 0; if (row.CamCombo.Items.Count > 0) row.CamCombo.SelectedIndex = 0; } int captureIndex = i; row.MicCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); row.CamCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); row.ParentCamCombo.SelectedIndexChanged += (s, e) => UpdateMicCamSelections(captureIndex); micRows.Add(row); tablePanel.Controls.Add(row.Panel, 0, i); }
              micRowsScrollPanel.Controls.Add(tablePanel);
              // The layout is forced explicitly so PreferredSize is current before the compact
              // width is measured below.
-             micRowsScrollPanel.ResumeLayout(false); tablePanel.PerformLayout(); foreach(var mr_new in micRows) mr_new.Panel.PerformLayout();
+             micRowsScrollPanel.ResumeLayout(false); tablePanel.PerformLayout(); foreach(var newRow in micRows) newRow.Panel.PerformLayout();
              // Measured only once, while the width is still 0. The parent-camera label and combo
              // are hidden so the width reflects the row without them, then shown again.
              if (micRows.Any() && this.compactMicRowWidth == 0) { 
@@ -248,9 +248,9 @@ namespace SmartMixDirector
 
                 Padding panelPadding, formContentTabPadding, tabControlPadding;
                 try { panelPadding = micRowsScrollPanel.Padding; }
-                catch (Exception ex_mrp) { LogStaticMessage($"ERROR accessing micRowsScrollPanel.Padding: {ex_mrp.Message}"); panelPadding = new Padding(0); }
+                catch (Exception ex) { LogStaticMessage($"ERROR accessing micRowsScrollPanel.Padding: {ex.Message}"); panelPadding = new Padding(0); }
                 try { formContentTabPadding = micsTab.Padding; }
-                catch (Exception ex_micsTab) { LogStaticMessage($"ERROR accessing micsTab.Padding: {ex_micsTab.Message}"); formContentTabPadding = new Padding(0); }
+                catch (Exception ex) { LogStaticMessage($"ERROR accessing micsTab.Padding: {ex.Message}"); formContentTabPadding = new Padding(0); }
                 try {
                     // TabControl.Padding is a Point. X is applied to left and right, Y to top and
                     // bottom.
@@ -269,7 +269,7 @@ namespace SmartMixDirector
                         tabControlPadding = new Padding(0);
                     }
                 }
-                catch (Exception ex_tabControl) { LogStaticMessage($"ERROR accessing tabControl.Padding: {ex_tabControl.Message}"); tabControlPadding = new Padding(0); }
+                catch (Exception ex) { LogStaticMessage($"ERROR accessing tabControl.Padding: {ex.Message}"); tabControlPadding = new Padding(0); }
 
                 // Content width plus scrollbar, panel padding and 5 px slack. For example, 600 +
                 // 17 + 3 + 3 + 5 = 628.
@@ -283,11 +283,11 @@ namespace SmartMixDirector
                 bool changedClientSize = false;
                 int currentClientWidth = this.ClientSize.Width;
                 int targetClientWidth = currentClientWidth;
-                int ALPWidthAndMargin = 0;
+                int advancedPanelWidthAndMargin = 0;
                 if (advancedLearningPanel != null && advancedLearningPanel.Visible) {
                      // This includes the gap between the tab control's right edge and the panel,
                      // plus the form's horizontal padding.
-                     ALPWidthAndMargin = advancedLearningPanel.Width +
+                     advancedPanelWidthAndMargin = advancedLearningPanel.Width +
                                        (advancedLearningPanel.Left - (this.tabControl.Left + this.tabControl.Width)) +
                                        this.Padding.Horizontal;
                 }
@@ -298,7 +298,7 @@ namespace SmartMixDirector
                 // Custom mode only widens the form, capped at 95% of the screen's working area.
                 // For example, 1920 px gives at most 1824.
                 if (isAnyRowInCustomMode) {
-                    int desiredWidthForMicContent = estimatedMicTabWidth + ALPWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
+                    int desiredWidthForMicContent = estimatedMicTabWidth + advancedPanelWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
                     int practicalMaxFormWidth = (int)(Screen.FromControl(this).WorkingArea.Width * 0.95);
                     desiredWidthForMicContent = Math.Min(desiredWidthForMicContent, practicalMaxFormWidth);
 
@@ -310,7 +310,7 @@ namespace SmartMixDirector
                                          panelPadding.Left + panelPadding.Right + 5 +
                                          formContentTabPadding.Left + formContentTabPadding.Right +
                                          tabControlPadding.Left + tabControlPadding.Right +
-                                         ALPWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
+                                         advancedPanelWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
 
                     // Compact mode only shrinks the form, and only when it is more than 10 px
                     // wider than needed, so small measuring differences don't cause repeated

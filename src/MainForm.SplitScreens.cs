@@ -98,7 +98,7 @@ namespace SmartMixDirector
                 Padding = new Padding(3)
             };
             for (int c = 0; c < columnCount; c++) scrollableSplitsTablePanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50f));
-            for (int r_idx = 0; r_idx < Math.Max(1, totalSplitRows); r_idx++) scrollableSplitsTablePanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            for (int r = 0; r < Math.Max(1, totalSplitRows); r++) scrollableSplitsTablePanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             for (int i = 0; i < allSplitItems.Count; i++)
             {
@@ -109,7 +109,7 @@ namespace SmartMixDirector
                 // split removed through RemoveSplitButton_Click loses its entry first, so if it
                 // comes back it also starts enabled.
                 if (previousCheckedStates.TryGetValue(splitKey, out bool prevChecked)) enableCb.Checked = prevChecked; else enableCb.Checked = true;
-                splitEnableCheckboxes[splitKey] = enableCb; enableCb.CheckedChanged += (s, e_ignored) => { UpdateSelectAllCheckboxesState(); }; mainToolTip.SetToolTip(enableCb, "Enable/Disable this specific split screen.");
+                splitEnableCheckboxes[splitKey] = enableCb; enableCb.CheckedChanged += (s, e) => { UpdateSelectAllCheckboxesState(); }; mainToolTip.SetToolTip(enableCb, "Enable/Disable this specific split screen.");
                 Label nameLabel = new Label { Text = displayName, AutoSize = true, MinimumSize = new Size(100, 0), TextAlign = ContentAlignment.MiddleLeft, Margin = new Padding(1, 7, 1, 0) };
                 ComboBox comboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120, Height = 23, Margin = new Padding(1, 4, 3, 0) };
                 comboBox.Items.AddRange(vMixInputTitles.ToArray());
@@ -117,10 +117,10 @@ namespace SmartMixDirector
                 // exists. Otherwise the dropdown shows "None", but the remembered value stays in
                 // the map until the user changes the selection.
                 if (splitLastSelectedSource.TryGetValue(splitKey, out var lastSelection) && vMixInputTitles.Contains(lastSelection)) comboBox.SelectedItem = lastSelection; else comboBox.SelectedItem = "None";
-                comboBox.SelectedIndexChanged += (s, e_ignored) => { if (s is ComboBox cb) { splitLastSelectedSource[splitKey] = cb.SelectedItem?.ToString() ?? "None"; } }; splitSourceDropdowns[splitKey] = comboBox; mainToolTip.SetToolTip(comboBox, $"Select the vMix input to use for '{displayName}'.");
+                comboBox.SelectedIndexChanged += (s, e) => { if (s is ComboBox cb) { splitLastSelectedSource[splitKey] = cb.SelectedItem?.ToString() ?? "None"; } }; splitSourceDropdowns[splitKey] = comboBox; mainToolTip.SetToolTip(comboBox, $"Select the vMix input to use for '{displayName}'.");
                 // The source is read when the button is clicked, not when the row is built. "None"
                 // and empty titles do nothing.
-                Button manualCutButton = new Button { Text = "Cut", Width = 35, Height = 25, Margin = new Padding(2, 3, 0, 0), BackColor = SystemColors.ControlLight }; manualCutButton.Click += (s, e_ignored) => { string? selectedSource = comboBox.SelectedItem?.ToString(); if (selectedSource != "None" && !string.IsNullOrEmpty(selectedSource)) { PerformManualCutAndStop(selectedSource); } }; mainToolTip.SetToolTip(manualCutButton, $"Manually cut to '{displayName}' in vMix (stops monitoring).");
+                Button manualCutButton = new Button { Text = "Cut", Width = 35, Height = 25, Margin = new Padding(2, 3, 0, 0), BackColor = SystemColors.ControlLight }; manualCutButton.Click += (s, e) => { string? selectedSource = comboBox.SelectedItem?.ToString(); if (selectedSource != "None" && !string.IsNullOrEmpty(selectedSource)) { PerformManualCutAndStop(selectedSource); } }; mainToolTip.SetToolTip(manualCutButton, $"Manually cut to '{displayName}' in vMix (stops monitoring).");
                 // Tag carries the split key so that one shared click handler can serve every row.
                 Button removeButton = new Button { Text = "Del", Width = 35, Height = 25, Margin = new Padding(1, 3, 0, 0), BackColor = Color.LightCoral, Tag = splitKey };
                 removeButton.Click -= RemoveSplitButton_Click; removeButton.Click += RemoveSplitButton_Click;

@@ -83,8 +83,8 @@ namespace SmartMixDirector
                 // GetThresholds reads back the slider values set above, so this call has to stay
                 // after that block. The basic thresholds therefore come from clamped slider
                 // positions, not from the raw config numbers.
-                var (basicWindowSizeMs, basicTotalActivity, basicIndividualContribution, basicMultiSpeaker) = advancedLearningPanel.GetThresholds();
-                dialogueDetector.SetCustomBasicThresholds(basicWindowSizeMs, basicTotalActivity, basicIndividualContribution, basicMultiSpeaker);
+                var (basicWindowSize, basicTotalActivity, basicIndividualContribution, basicMultiSpeaker) = advancedLearningPanel.GetThresholds();
+                dialogueDetector.SetCustomBasicThresholds(basicWindowSize, basicTotalActivity, basicIndividualContribution, basicMultiSpeaker);
 
                 var (dbVar, overlapTol, reactSens) = advancedLearningPanel.GetAdvancedParameters();
                 dialogueDetector.SetAdvancedAnalysisParameters(dbVar, overlapTol, reactSens);

@@ -63,7 +63,7 @@ namespace SmartMixDirector
         private readonly Color MonitoringLearningBlue = Color.FromArgb(173, 216, 230);
         private readonly Color MonitoringAdvancedManualLightGreen = Color.LightGreen;
         private readonly Color MonitoringDialogueOff = Color.LightSeaGreen;
-        private List<(string CamOriginalInputKey, string FriendlyName, string Adjustment)> micCamSelections = new List<(string, string, string)>();
+        private List<(string MicInput, string CamInput, string ParentCam)> micCamSelections = new List<(string, string, string)>();
         private Panel micRowsScrollPanel = new Panel();
         private Panel splitsRowsScrollPanel = new Panel();
         private Label wideShotLabel;

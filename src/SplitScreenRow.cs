@@ -14,7 +14,7 @@ namespace SmartMixDirector
 
         public SplitScreenRow(string title, int index, string[] sourceOptions)
         {
-            int h_padding = 3;
+            int horizontalPadding = 3;
             int dropdownWidth = 150;
             Panel = new Panel { Width = 600, Height = 36 };
 
@@ -25,21 +25,21 @@ namespace SmartMixDirector
                 Text = title,
                 AutoSize = true,
                 Top = 8,
-                Left = EnableCheckbox.Right + h_padding
+                Left = EnableCheckbox.Right + horizontalPadding
             };
             var connectLabel = new Label
             {
                 Text = "→ Camera:",
                 AutoSize = true,
                 Top = 8,
-                Left = label.Right + h_padding
+                Left = label.Right + horizontalPadding
             };
             SourceDropdown = new ComboBox
             {
                 Width = dropdownWidth,
                 DropDownStyle = ComboBoxStyle.DropDownList,
                 Top = 5,
-                Left = connectLabel.Right + h_padding
+                Left = connectLabel.Right + horizontalPadding
             };
             SourceDropdown.Items.AddRange(sourceOptions);
             // An empty option list leaves the dropdown with no selection.
