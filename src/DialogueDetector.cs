@@ -82,9 +82,9 @@ namespace SmartMixDirector
             _currentReactionMinOnAirFactorPercent = _baseReactionMinOnAirFactorPercent;
 
             // Default advanced parameters
-            this.dbVarianceTolerance = MinSamplesToAccumulate; // (10)
+            this.dbVarianceTolerance = 10;
             this.excessiveOverlapTolerance = 0.15;
-            this.reactionTriggerSensitivity = MinDialogueCyclesToAdapt; // (20)
+            this.reactionTriggerSensitivity = 20;
 
             LogStaticMessage($"DialogueDetector initialized with defaults - Overlap: {excessiveOverlapTolerance * 100}%, ReactionWindow: {_currentReactionTimeWindowMs}ms, ReactionFactor: {_currentReactionMinOnAirFactorPercent}%");
         }
@@ -112,8 +112,8 @@ namespace SmartMixDirector
 
         public void SetReactionMinOnAirFactorPercent(int percent)
         {
-            // The lower bound is the constant 20, so the factor stays within 20..100%.
-            _baseReactionMinOnAirFactorPercent = Math.Clamp(percent, MinDialogueCyclesToAdapt, 100);
+            // The factor stays within 20..100%.
+            _baseReactionMinOnAirFactorPercent = Math.Clamp(percent, 20, 100);
             if (!isLearningEnabled)
             {
                 _currentReactionMinOnAirFactorPercent = _baseReactionMinOnAirFactorPercent;
@@ -176,7 +176,7 @@ namespace SmartMixDirector
             _baseReactionTimeWindowMs = (int)(1000 - sensitivity * (1000 - 400));
             _baseReactionMinOnAirFactorPercent = (int)(80 - sensitivity * (80 - 40));
             _baseReactionTimeWindowMs = Math.Clamp(_baseReactionTimeWindowMs, 200, 2000);
-            _baseReactionMinOnAirFactorPercent = Math.Clamp(_baseReactionMinOnAirFactorPercent, MinDialogueCyclesToAdapt, 100);
+            _baseReactionMinOnAirFactorPercent = Math.Clamp(_baseReactionMinOnAirFactorPercent, 20, 100);
 
             ClampBaseThresholds();
             // Current values are overwritten here even while learning is on, so learned values are
@@ -240,7 +240,7 @@ namespace SmartMixDirector
             currentMinIndividualContributionThreshold = indvContrib;
             currentMinMultiSpeakerThreshold = multiSpeakOverlap;
             _currentReactionTimeWindowMs = Math.Clamp(reactionWindowMs, 200, 2000);
-            _currentReactionMinOnAirFactorPercent = Math.Clamp(reactionFactorPercent, MinDialogueCyclesToAdapt, 100);
+            _currentReactionMinOnAirFactorPercent = Math.Clamp(reactionFactorPercent, 20, 100);
 
             _baseReactionTimeWindowMs = _currentReactionTimeWindowMs;
             _baseReactionMinOnAirFactorPercent = _currentReactionMinOnAirFactorPercent;
@@ -271,7 +271,7 @@ namespace SmartMixDirector
             currentMinIndividualContributionThreshold = Math.Clamp(currentMinIndividualContributionThreshold, 0.01, 0.9);
             currentMinMultiSpeakerThreshold = Math.Clamp(currentMinMultiSpeakerThreshold, 0.01, 0.9);
             _currentReactionTimeWindowMs = Math.Clamp(_currentReactionTimeWindowMs, 200, 2000);
-            _currentReactionMinOnAirFactorPercent = Math.Clamp(_currentReactionMinOnAirFactorPercent, MinDialogueCyclesToAdapt, 100);
+            _currentReactionMinOnAirFactorPercent = Math.Clamp(_currentReactionMinOnAirFactorPercent, 20, 100);
         }
 
         public void AddSample(HashSet<string> activeMics)

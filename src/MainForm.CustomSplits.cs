@@ -38,7 +38,7 @@ namespace SmartMixDirector
             // Only Panels count as selectors; the '+' Labels between them are skipped. The cap is
             // the smaller of micCount and 8.
             int existingMicSelectors = customSplitMicsFlowLayout.Controls.OfType<Panel>().Count();
-            if (existingMicSelectors >= Math.Min(micCount, 8)) return; 
+            if (existingMicSelectors >= Math.Min(micCount, MAX_MICS_IN_CUSTOM_SPLIT)) return; 
 
             var micSelectorPanel = new Panel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Margin = new Padding(0, 0, 2, 0) };
             var innerFlowLayout = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false, Margin = Padding.Empty };
@@ -164,7 +164,7 @@ namespace SmartMixDirector
                 // Keeps the count within [2, min(micCount, 8)]. If micCount is below 2, the upper
                 // bound wins and fewer than two selectors are built.
                 int newCount = Math.Max(2, currentMicSelections.Count);
-                newCount = Math.Min(newCount, Math.Min(micCount, 8));
+                newCount = Math.Min(newCount, Math.Min(micCount, MAX_MICS_IN_CUSTOM_SPLIT));
                 // Try to preserve existing selections
                 for (int i = 0; i < newCount; i++) {
                     int? preselect = (i < currentMicSelections.Count && currentMicSelections[i] > 0 && currentMicSelections[i] <= micCount) ? currentMicSelections[i] : (int?)null;
@@ -177,7 +177,7 @@ namespace SmartMixDirector
         }
         private void UpdateAddMicToSplitLayoutButtonState() {
             int currentSelectors = customSplitMicsFlowLayout.Controls.OfType<Panel>().Count();
-            addMicToCustomSplitLayoutButton.Enabled = currentSelectors < Math.Min(micCount, 8);
+            addMicToCustomSplitLayoutButton.Enabled = currentSelectors < Math.Min(micCount, MAX_MICS_IN_CUSTOM_SPLIT);
         }
         private void addMicToCustomSplitLayoutButton_Click(object? sender, EventArgs e) {
             AddMicSelectorToCustomSplitBuilder(); 
