@@ -303,8 +303,8 @@ namespace SmartMixDirector
                 int newTotalActVal = Math.Clamp((int)Math.Round(totalAct * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
                 int newIndvVal = Math.Clamp((int)Math.Round(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
                 int newMultiVal = Math.Clamp((int)Math.Round(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
-                int newReactionWindowVal = Math.Clamp((int)reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
-                int newReactionFactorVal = Math.Clamp((int)reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
+                int newReactionWindowVal = Math.Clamp(reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
+                int newReactionFactorVal = Math.Clamp(reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
 
                 // Each slider is written only when its position differs from the new value.
                 if (WindowSizeSlider.Value != newWindowVal) WindowSizeSlider.Value = newWindowVal;
@@ -331,8 +331,8 @@ namespace SmartMixDirector
                 int newTotalActVal = Math.Clamp((int)Math.Round(total * 100), TotalActivitySlider.Minimum, TotalActivitySlider.Maximum);
                 int newIndvVal = Math.Clamp((int)Math.Round(indv * 100), IndividualContributionSlider.Minimum, IndividualContributionSlider.Maximum);
                 int newMultiVal = Math.Clamp((int)Math.Round(multi * 100), MultiSpeakerSlider.Minimum, MultiSpeakerSlider.Maximum);
-                int newReactionWindowVal = Math.Clamp((int)reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
-                int newReactionFactorVal = Math.Clamp((int)reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
+                int newReactionWindowVal = Math.Clamp(reactionWindowMs, ReactionTimeWindowSlider.Minimum, ReactionTimeWindowSlider.Maximum);
+                int newReactionFactorVal = Math.Clamp(reactionFactorPercent, ReactionMinOnAirFactorSlider.Minimum, ReactionMinOnAirFactorSlider.Maximum);
 
                 if (WindowSizeSlider.Value != newWindowVal) WindowSizeSlider.Value = newWindowVal;
                 if (TotalActivitySlider.Value != newTotalActVal) TotalActivitySlider.Value = newTotalActVal;

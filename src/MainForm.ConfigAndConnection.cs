@@ -203,8 +203,7 @@ namespace SmartMixDirector
             LogStaticMessage("Saving config: " + filePathToSave);
             try
             {
-                var appConfig = GetCurrentAppConfig();
-                SaveConfigData(appConfig, filePathToSave);
+                SaveConfigData(GetCurrentAppConfig(), filePathToSave);
                 // configPath and the window title change only after the write succeeded. A failed
                 // save leaves the current path as it was.
                 configPath = filePathToSave;
@@ -290,9 +289,8 @@ namespace SmartMixDirector
                 dialogueDetector.SetCustomBasicThresholds(windowSize, totalActivity, individualContribution, multiSpeaker);
                 (int dbVariance, int overlapTol, int reactSensVal) = advancedLearningPanel.GetAdvancedParameters();
                 dialogueDetector.SetAdvancedAnalysisParameters(dbVariance, overlapTol, reactSensVal);
-                int reactTimeWindowMs = advancedLearningPanel.GetReactionTimeWindowMs();
-                int reactFactorPercent = advancedLearningPanel.GetReactionMinOnAirFactorPercent();
-                dialogueDetector.SetReactionTimeWindow(reactTimeWindowMs);
+                                int reactFactorPercent = advancedLearningPanel.GetReactionMinOnAirFactorPercent();
+                dialogueDetector.SetReactionTimeWindow(advancedLearningPanel.GetReactionTimeWindowMs());
                 dialogueDetector.SetReactionMinOnAirFactorPercent(reactFactorPercent);
                 _currentActiveReactionMinOnAirFactorPercent = reactFactorPercent;
                 LogStaticMessage($"[UpdateSettings] Advanced Manual Settings ON. Detector updated from panel.");

@@ -194,10 +194,10 @@ public partial class MainForm : Form
 
         // Configure sensitivity threshold control
         thresholdLabel.Text = "Sensitivity Threshold (dB)";
-        thresholdUpDown.Minimum = (decimal)-60.0;
-        thresholdUpDown.Maximum = (decimal)0.0;
+        thresholdUpDown.Minimum = -60.0m;
+        thresholdUpDown.Maximum = 0.0m;
         thresholdUpDown.DecimalPlaces = 1;
-        thresholdUpDown.Increment = (decimal)0.5;
+        thresholdUpDown.Increment = 0.5m;
         // Minimum and Maximum are set above before this clamp, because the Value setter throws
         // outside that range. For example, a stored -75 dB shows as -60.0. The handler is attached
         // only afterwards, so this assignment does not write the clamped value back to
@@ -579,7 +579,7 @@ public partial class MainForm : Form
     // Show a success status message
     private void SetStatusSuccess(string successMessage)
     {
-        SetStatus($"{successMessage}", StatusOkGreen, Color.Black);
+        SetStatus(successMessage, StatusOkGreen, Color.Black);
     }
 
     // Show about dialog with app info

@@ -291,14 +291,13 @@ namespace SmartMixDirector
                                        (advancedLearningPanel.Left - (this.tabControl.Left + this.tabControl.Width)) +
                                        this.Padding.Horizontal;
                 }
-                int actualAdvancedLearningPanelWidth = 0; 
                 int formLevelHorizontalPadding = this.Padding.Left + this.Padding.Right;
 
 
                 // Custom mode only widens the form, capped at 95% of the screen's working area.
                 // For example, 1920 px gives at most 1824.
                 if (isAnyRowInCustomMode) {
-                    int desiredWidthForMicContent = estimatedMicTabWidth + advancedPanelWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
+                    int desiredWidthForMicContent = estimatedMicTabWidth + advancedPanelWidthAndMargin + formLevelHorizontalPadding;
                     int practicalMaxFormWidth = (int)(Screen.FromControl(this).WorkingArea.Width * 0.95);
                     desiredWidthForMicContent = Math.Min(desiredWidthForMicContent, practicalMaxFormWidth);
 
@@ -310,7 +309,7 @@ namespace SmartMixDirector
                                          panelPadding.Left + panelPadding.Right + 5 +
                                          formContentTabPadding.Left + formContentTabPadding.Right +
                                          tabControlPadding.Left + tabControlPadding.Right +
-                                         advancedPanelWidthAndMargin + actualAdvancedLearningPanelWidth + formLevelHorizontalPadding;
+                                         advancedPanelWidthAndMargin + formLevelHorizontalPadding;
 
                     // Compact mode only shrinks the form, and only when it is more than 10 px
                     // wider than needed, so small measuring differences don't cause repeated

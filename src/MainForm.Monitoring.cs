@@ -256,7 +256,7 @@ namespace SmartMixDirector
                         // Titles that yield a number of 0 or less are dropped. The rest are
                         // de-duplicated and sorted, so the split key doesn't depend on speaker
                         // order. For example, mics 3, 1, 3 become [1, 3].
-                        List<int> micNumbers = metrics.SignificantParticipants.ToList()
+                        List<int> micNumbers = metrics.SignificantParticipants
                             .Select(GetMicNumberFromMicTitle)
                             .Where(n => n > 0)
                             .Distinct()

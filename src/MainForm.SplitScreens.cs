@@ -206,24 +206,8 @@ namespace SmartMixDirector
         private AppConfig GetCurrentAppConfig()
         {
             var currentBasicThresholds = dialogueDetector.GetCurrentBasicThresholds();
-            TimeSpan currentWindowSize = currentBasicThresholds.windowSize;
-            double currentTotalActivity = currentBasicThresholds.totalActivityPercent;
-            double currentIndividualContrib = currentBasicThresholds.individualContributionPercent;
-            double currentMultiSpeaker = currentBasicThresholds.multiSpeakerPercent;
-            var learnedThresholds = advancedLearningPanel.GetThresholds();
-            TimeSpan baseWindowSize = learnedThresholds.windowSize;
-            double baseTotalActivity = learnedThresholds.totalActivityPercent;
-            double baseIndividualContrib = learnedThresholds.individualContributionPercent;
-            double baseMultiSpeaker = learnedThresholds.multiSpeakerPercent;
+            var baseThresholds = advancedLearningPanel.GetThresholds();
             var advParams = advancedLearningPanel.GetAdvancedParameters();
-            int dbVariance = advParams.dbVariance;
-            int overlapTol = advParams.overlapTolerance;
-            int reactionSensitivity = advParams.reactionSensitivity;
-            int learningInfluence = advancedLearningPanel.LearningInfluenceSlider.Value;
-            string? wideShotInputName = this.wideShotCameraTitle;
-            int currentPtzMoveDelayMs = this.ptzMoveDelayMs;
-            bool currentUseWideShotFeature = this.useWideShotFeature;
-            var currentMicCamAssignments = micRows.Select(row => new MicCamAssignment { MicName = row.MicCombo.SelectedItem?.ToString() ?? "None", CamName = row.CamCombo.SelectedItem?.ToString() ?? "None", ParentCamName = row.GetSelectedParentCamera() }).ToList();
             int reactionWindowToSave, reactionMinOnAirToSave;
             // With auto-learning on, the detector's live reaction values are saved because they
             // can differ from the panel's. With it off, the panel's values are saved.
@@ -245,18 +229,18 @@ namespace SmartMixDirector
                 VmixApiIp = vMixApiIpTextBox.Text, VmixApiPort = vMixApiPortTextBox.Text, Threshold = thresholdUpDown.Value, MinOnAirTime = (int)minOnAirUpDown.Value, MicCount = micCount,
                 DialogueDetectorEnabled = dialogueDetectorEnableCheckbox.Checked, DialogueSensitivity = dialogueDetectorTrackBar.Value,
                 AutoLearningEnabled = advancedLearningPanel.EnableAutoLearningCheckbox.Checked, UseAdvancedDialogueSettings = advancedLearningPanel.AdvancedSettingsCheckbox.Checked,
-                LearningInfluence = learningInfluence,
-                BaseDialogueWindowSizeSec = baseWindowSize.TotalSeconds, BaseDialogueTotalActivity = baseTotalActivity, BaseDialogueIndividualContribution = baseIndividualContrib, BaseDialogueMultiSpeaker = baseMultiSpeaker,
-                AdvancedDbVariance = dbVariance, AdvancedOverlapTolerance = overlapTol, AdvancedReactionSensitivity = reactionSensitivity,
+                LearningInfluence = advancedLearningPanel.LearningInfluenceSlider.Value,
+                BaseDialogueWindowSizeSec = baseThresholds.windowSize.TotalSeconds, BaseDialogueTotalActivity = baseThresholds.totalActivityPercent, BaseDialogueIndividualContribution = baseThresholds.individualContributionPercent, BaseDialogueMultiSpeaker = baseThresholds.multiSpeakerPercent,
+                AdvancedDbVariance = advParams.dbVariance, AdvancedOverlapTolerance = advParams.overlapTolerance, AdvancedReactionSensitivity = advParams.reactionSensitivity,
                 ReactionTimeWindowMs = reactionWindowToSave, ReactionMinOnAirFactorPercent = reactionMinOnAirToSave,
-                CurrentDialogueWindowSizeSec = currentWindowSize.TotalSeconds, CurrentDialogueTotalActivity = currentTotalActivity, CurrentDialogueIndividualContribution = currentIndividualContrib, CurrentDialogueMultiSpeaker = currentMultiSpeaker,
-                WideShotInputName = wideShotInputName,
-                PtzMoveDelayMs = currentPtzMoveDelayMs,
-                UseWideShotFeature = currentUseWideShotFeature,
+                CurrentDialogueWindowSizeSec = currentBasicThresholds.windowSize.TotalSeconds, CurrentDialogueTotalActivity = currentBasicThresholds.totalActivityPercent, CurrentDialogueIndividualContribution = currentBasicThresholds.individualContributionPercent, CurrentDialogueMultiSpeaker = currentBasicThresholds.multiSpeakerPercent,
+                WideShotInputName = this.wideShotCameraTitle,
+                PtzMoveDelayMs = this.ptzMoveDelayMs,
+                UseWideShotFeature = this.useWideShotFeature,
                 EnabledSplits = splitEnableCheckboxes.ToDictionary(pair => pair.Key, pair => pair.Value.Checked, StringComparer.OrdinalIgnoreCase),
                 SplitSourceSelections = new Dictionary<string, string>(splitLastSelectedSource, StringComparer.OrdinalIgnoreCase),
                 ShowIntroSplash = showSplashMenuItem?.Checked ?? true,
-                MicCamAssignments = currentMicCamAssignments,
+                MicCamAssignments = micRows.Select(row => new MicCamAssignment { MicName = row.MicCombo.SelectedItem?.ToString() ?? "None", CamName = row.CamCombo.SelectedItem?.ToString() ?? "None", ParentCamName = row.GetSelectedParentCamera() }).ToList(),
                 CustomSplits = new List<CustomSplitDefinition>(this.customSplitDefinitions),
                 SuppressedDefaultSplitKeys = new List<string>(this.suppressedDefaultSplitKeys)
             };

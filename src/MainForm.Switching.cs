@@ -50,22 +50,22 @@ namespace SmartMixDirector
                 {
                     advancedLearningPanel.EnableAutoLearningCheckbox.Checked = loadedConf.AutoLearningEnabled;
                     advancedLearningPanel.AdvancedSettingsCheckbox.Checked = loadedConf.UseAdvancedDialogueSettings;
-                    advancedLearningPanel.LearningInfluenceSlider.Value = Math.Clamp(loadedConf.LearningInfluence, (int)advancedLearningPanel.LearningInfluenceSlider.Minimum, (int)advancedLearningPanel.LearningInfluenceSlider.Maximum);
+                    advancedLearningPanel.LearningInfluenceSlider.Value = Math.Clamp(loadedConf.LearningInfluence, advancedLearningPanel.LearningInfluenceSlider.Minimum, advancedLearningPanel.LearningInfluenceSlider.Maximum);
                     // The window size is stored in seconds, while the slider works in tenths: 1.5
                     // s maps to 15. The cast truncates.
-                    advancedLearningPanel.WindowSizeSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueWindowSizeSec * 10), (int)advancedLearningPanel.WindowSizeSlider.Minimum, (int)advancedLearningPanel.WindowSizeSlider.Maximum);
+                    advancedLearningPanel.WindowSizeSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueWindowSizeSec * 10), advancedLearningPanel.WindowSizeSlider.Minimum, advancedLearningPanel.WindowSizeSlider.Maximum);
                     // Fractions map to percent slider steps: 0.35 maps to 35, and 0.359 also
                     // truncates to 35.
-                    advancedLearningPanel.TotalActivitySlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueTotalActivity * 100), (int)advancedLearningPanel.TotalActivitySlider.Minimum, (int)advancedLearningPanel.TotalActivitySlider.Maximum);
-                    advancedLearningPanel.IndividualContributionSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueIndividualContribution * 100), (int)advancedLearningPanel.IndividualContributionSlider.Minimum, (int)advancedLearningPanel.IndividualContributionSlider.Maximum);
-                    advancedLearningPanel.MultiSpeakerSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueMultiSpeaker * 100), (int)advancedLearningPanel.MultiSpeakerSlider.Minimum, (int)advancedLearningPanel.MultiSpeakerSlider.Maximum);
+                    advancedLearningPanel.TotalActivitySlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueTotalActivity * 100), advancedLearningPanel.TotalActivitySlider.Minimum, advancedLearningPanel.TotalActivitySlider.Maximum);
+                    advancedLearningPanel.IndividualContributionSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueIndividualContribution * 100), advancedLearningPanel.IndividualContributionSlider.Minimum, advancedLearningPanel.IndividualContributionSlider.Maximum);
+                    advancedLearningPanel.MultiSpeakerSlider.Value = Math.Clamp((int)(loadedConf.BaseDialogueMultiSpeaker * 100), advancedLearningPanel.MultiSpeakerSlider.Minimum, advancedLearningPanel.MultiSpeakerSlider.Maximum);
                     // A missing advanced value falls back to a fixed default before clamping.
-                    advancedLearningPanel.DbVarianceSlider.Value = Math.Clamp(loadedConf.AdvancedDbVariance ?? 10, (int)advancedLearningPanel.DbVarianceSlider.Minimum, (int)advancedLearningPanel.DbVarianceSlider.Maximum);
-                    advancedLearningPanel.OverlapToleranceSlider.Value = Math.Clamp(loadedConf.AdvancedOverlapTolerance ?? 15, (int)advancedLearningPanel.OverlapToleranceSlider.Minimum, (int)advancedLearningPanel.OverlapToleranceSlider.Maximum);
-                    advancedLearningPanel.ReactionSensitivitySlider.Value = Math.Clamp(loadedConf.AdvancedReactionSensitivity ?? 20, (int)advancedLearningPanel.ReactionSensitivitySlider.Minimum, (int)advancedLearningPanel.ReactionSensitivitySlider.Maximum);
+                    advancedLearningPanel.DbVarianceSlider.Value = Math.Clamp(loadedConf.AdvancedDbVariance ?? 10, advancedLearningPanel.DbVarianceSlider.Minimum, advancedLearningPanel.DbVarianceSlider.Maximum);
+                    advancedLearningPanel.OverlapToleranceSlider.Value = Math.Clamp(loadedConf.AdvancedOverlapTolerance ?? 15, advancedLearningPanel.OverlapToleranceSlider.Minimum, advancedLearningPanel.OverlapToleranceSlider.Maximum);
+                    advancedLearningPanel.ReactionSensitivitySlider.Value = Math.Clamp(loadedConf.AdvancedReactionSensitivity ?? 20, advancedLearningPanel.ReactionSensitivitySlider.Minimum, advancedLearningPanel.ReactionSensitivitySlider.Maximum);
 
-                    advancedLearningPanel.ReactionTimeWindowSlider.Value = Math.Clamp(reactionWindow, (int)advancedLearningPanel.ReactionTimeWindowSlider.Minimum, (int)advancedLearningPanel.ReactionTimeWindowSlider.Maximum);
-                    advancedLearningPanel.ReactionMinOnAirFactorSlider.Value = Math.Clamp(reactionFactor, (int)advancedLearningPanel.ReactionMinOnAirFactorSlider.Minimum, (int)advancedLearningPanel.ReactionMinOnAirFactorSlider.Maximum);
+                    advancedLearningPanel.ReactionTimeWindowSlider.Value = Math.Clamp(reactionWindow, advancedLearningPanel.ReactionTimeWindowSlider.Minimum, advancedLearningPanel.ReactionTimeWindowSlider.Maximum);
+                    advancedLearningPanel.ReactionMinOnAirFactorSlider.Value = Math.Clamp(reactionFactor, advancedLearningPanel.ReactionMinOnAirFactorSlider.Minimum, advancedLearningPanel.ReactionMinOnAirFactorSlider.Maximum);
                     advancedLearningPanel.UpdateLabels();
                 }
 
@@ -402,8 +402,7 @@ namespace SmartMixDirector
             {
                 // This is a relative URI, so it resolves against httpClient.BaseAddress. Callers
                 // must already have escaped the input names in functionQuery.
-                string effectiveQuery = "/api/?Function=" + functionQuery;
-                HttpResponseMessage resp = await httpClient.GetAsync(effectiveQuery);
+                HttpResponseMessage resp = await httpClient.GetAsync("/api/?Function=" + functionQuery);
                 bool isSuccess = resp.IsSuccessStatusCode;
                 if (!isSuccess) LogStaticMessage($"SendVmixFunction Error: {resp.StatusCode} for {functionQuery}");
                 resp.Dispose();
