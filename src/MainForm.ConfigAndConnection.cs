@@ -482,7 +482,7 @@ namespace SmartMixDirector
                             // Null if the active number is not among the inputs cached at connect
                             // time.
                             _currentlyLiveInVmix = vMixInputs.FirstOrDefault(inp => inp.Number == progNum)?.Title;
-                            // CRITICAL: Initialize lastActiveCamera with the *actual* current program on monitor start.
+                            // lastActiveCamera starts as the actual current program.
                             lastActiveCamera = _currentlyLiveInVmix ?? string.Empty;
                             currentProgramDisplayLabel.SetPropertyThreadSafe(lbl => lbl.Text = $"Program: {(_currentlyLiveInVmix ?? "N/A")}");
                             UpdateActiveCameraHighlight(_currentlyLiveInVmix);

@@ -329,8 +329,8 @@ namespace SmartMixDirector
     customSplitBuilderPanel.Padding = new Padding(5);
     customSplitBuilderPanel.BorderStyle = BorderStyle.FixedSingle;
     // GrowAndShrink lets the panel height follow its rows as mic selectors wrap onto new lines.
-    customSplitBuilderPanel.AutoSize = true; // <<< IMPORTANT
-    customSplitBuilderPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink; // <<< IMPORTANT
+    customSplitBuilderPanel.AutoSize = true;
+    customSplitBuilderPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
     TableLayoutPanel builderCoreLayout = new TableLayoutPanel();
     builderCoreLayout.Dock = DockStyle.Fill; // Let panel's AutoSize drive height
@@ -427,7 +427,7 @@ namespace SmartMixDirector
     // Layout is resumed without an immediate pass, and then one explicit pass computes the auto
     // size from the finished contents.
     customSplitBuilderPanel.ResumeLayout(false);
-    customSplitBuilderPanel.PerformLayout(); // Crucial for getting correct size
+    customSplitBuilderPanel.PerformLayout();
     }
             
         private void CreateAdditionalUIElements()
