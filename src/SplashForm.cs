@@ -491,8 +491,8 @@ namespace SmartMixDirector
             int topPad = Math.Max(20, vSpaceAvailable / 3); int logoTitleGap = Math.Max(20, vSpaceAvailable / 4); int titleLoadingGap = Math.Max(15, vSpaceAvailable / 5);
             logoPictureBox.Location = new Point((formWidth - logoWidth) / 2, topPad);
             titleLabel.Location = new Point((formWidth - titleLabel.Width) / 2, logoPictureBox.Bottom + logoTitleGap);
-            int pr = 15;
-            subtitleLabel.Location = new Point(formWidth - subtitleLabel.Width - pr, formHeight - subtitleLabel.Height - pr);
+            int cornerPadding = 15;
+            subtitleLabel.Location = new Point(formWidth - subtitleLabel.Width - cornerPadding, formHeight - subtitleLabel.Height - cornerPadding);
             subtitleLabel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             // Positioned upward from the subtitle, not downward from the title.
             loadingLabel.Location = new Point((formWidth - loadingLabel.Width) / 2, subtitleLabel.Top - loadingLabel.Height - titleLoadingGap);
