@@ -1,12 +1,7 @@
 using System;
 using System.Net.Http;
-using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.Json.Serialization;
-using System.Timers;
 using System.Windows.Forms;
-using SmartMixDirector; 
-using System.Management;
 
 namespace SmartMixDirector
 {

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace SmartMixDirector
 {
