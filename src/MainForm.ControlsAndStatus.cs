@@ -282,7 +282,7 @@ public partial class MainForm : Form
         // Set initial control states for when app starts / on reset (non-connected state)
         connectButton.Enabled = true;
 
-        // Button text will be set correctly by SetVmixConnectedState() when it determines the state
+        // Button text will be set correctly by UpdateControlButtonStates() when it determines the state
         removeMicButton.Text = "Remove Mic";
 
         // Set tooltips for main control buttons
